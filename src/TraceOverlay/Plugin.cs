@@ -42,6 +42,8 @@ namespace TraceOverlay
             // QuadPainterGPU.Update and InputManager.Update.
             new Harmony(PluginGuid).PatchAll();
             IconBar.Patch();
+            IconBar.Add(PluginName, Icon.Pixels, () => Settings.ShowIcon.Value, () => Settings.Enabled.Value,
+                () => Settings.Enabled.Value = !Settings.Enabled.Value);
 
             _host = new GameObject("TraceOverlay");
             // HideAndDontSave keeps the object out of the hierarchy and out of saves and unloads.
