@@ -37,6 +37,8 @@ namespace PeldaDex.Shared
         private static ClickBlocker _blocker;
         private static Texture2D _dot;
         private static Rect _bar;
+        private static readonly System.Reflection.MethodInfo SetMouse0Down =
+            AccessTools.PropertySetter(typeof(InputManager), nameof(InputManager.IsMouseButton0Down));
 
         /// <summary>Sets the bar going: its host object, made once, and the patch that keeps clicks on it from the game.</summary>
         public static void Patch()
@@ -103,7 +105,7 @@ namespace PeldaDex.Shared
         private static void InputPostfix(InputManager __instance)
         {
             if (_blocker != null && ClickBlocker.MouseIn(_bar))
-                AccessTools.PropertySetter(typeof(InputManager), nameof(InputManager.IsMouseButton0Down)).Invoke(__instance, new object[] { false });
+                SetMouse0Down.Invoke(__instance, new object[] { false });
         }
     }
 }
